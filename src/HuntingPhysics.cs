@@ -1,5 +1,41 @@
 using System.Collections.Generic;
+using BepInEx;
+using BepInEx.Logging;
+using HarmonyLib;
 using UnityEngine;
+
+[BepInPlugin(Guid, "HuntingPhysics", "1.0.0")]
+public sealed class HuntingPhysics : BaseUnityPlugin {
+    private const string Guid = "mastery.huntingphysics";
+    internal static ManualLogSource Log;
+
+    private void Awake() {
+        Log = Logger;
+        new Harmony(Guid).PatchAll(typeof(HuntingPhysics).Assembly);
+    }
+
+    [HarmonyPatch(typeof(Ragdoll), "Awake")]
+    private static class RagdollAwake {
+        private static void Postfix(Ragdoll __instance) {
+            var root = __instance.gameObject;
+            var network = root.GetComponent<ZNetView>();
+            if (network == null || !network.IsValid()) return;
+            // The parts move under a separate visual, so the root can follow their average without
+            // dragging them, and destroying the root destroys the visual.
+            var model = new GameObject(root.name + "Visual");
+            model.transform.position = root.transform.position;
+            while (root.transform.childCount > 0) root.transform.GetChild(0).SetParent(model.transform);
+            model.AddComponent<HuntingCorpseUse>().View = network;
+            var physics = root.AddComponent<HuntingCorpsePhysics>();
+            physics.Initialize(model, model.GetComponentsInChildren<Rigidbody>(), network,
+                               __instance.m_float, __instance.m_floatOffset);
+            if (!network.IsOwner()) return;
+            // Placement may wait for ground, which FixedUpdate finds later; pushes need the flag.
+            physics.PlaceAboveTerrain();
+            network.GetZDO().Set("MasteryHuntReady", true);
+        }
+    }
+}
 
 public sealed class HuntingCorpsePhysics : MonoBehaviour {
     private const string PoseCount = "MasteryHuntTestPoseCount";
@@ -457,5 +493,23 @@ public sealed class HuntingCorpsePushContact : MonoBehaviour {
     /// </summary>
     private void OnCollisionStay(Collision collision) {
         if (Target != null) Target.Contact(Part, collision);
+    }
+}
+
+/// <summary>
+/// What a player uses on a corpse. It sits on the visual, so any part finds it through
+/// GetComponentInParent. Using it ends the hunt on every peer.
+/// </summary>
+public sealed class HuntingCorpseUse : MonoBehaviour, Interactable {
+    internal ZNetView View;
+
+    public bool Interact(Humanoid user, bool hold, bool alt) {
+        if (View == null || !View.IsValid()) return false;
+        View.GetZDO().Set("MasteryHuntDone", true);
+        return true;
+    }
+
+    public bool UseItem(Humanoid user, ItemDrop.ItemData item) {
+        return false;
     }
 }
