@@ -11,9 +11,7 @@ namespace UnityEngine {
 
         public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
 
-        public static Vector3 zero { get { return new Vector3(0f, 0f, 0f); } }
-        public static Vector3 up { get { return new Vector3(0f, 1f, 0f); } }
-        public static Vector3 down { get { return new Vector3(0f, -1f, 0f); } }
+        public static readonly Vector3 zero = new Vector3(0f, 0f, 0f), up = new Vector3(0f, 1f, 0f), down = up * -1f;
         public float this[int i] { get { return i == 0 ? x : i == 1 ? y : z; } }
         public float sqrMagnitude { get { return x * x + y * y + z * z; } }
         public float magnitude { get { return MathF.Sqrt(sqrMagnitude); } }
@@ -38,7 +36,7 @@ namespace UnityEngine {
 
         public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
 
-        public static Quaternion identity { get { return new Quaternion(0f, 0f, 0f, 1f); } }
+        public static readonly Quaternion identity = new Quaternion(0f, 0f, 0f, 1f);
 
         private static float Dot(Quaternion a, Quaternion b) { return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w; }
 
@@ -121,7 +119,7 @@ namespace UnityEngine {
             if (!awake) { awake = true; Message("Awake"); }
         }
 
-        // The engine calls its messages (Awake, FixedUpdate, OnDisable, ...) by name, private or not.
+        // The engine calls its messages (Awake, FixedUpdate, ...) by name, private or not.
         internal void Message(string method, params object[] args) {
             var call = GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
             if (call != null) call.Invoke(this, call.GetParameters().Length == 0 ? null : args);
@@ -150,8 +148,7 @@ namespace UnityEngine {
             get { return activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); }
         }
 
-        // Awake runs when the component is added to an active object, else when the object is first
-        // activated, as for a prefab's copy.
+        // Awake runs on adding to an active object, else when the object first becomes active.
         public T AddComponent<T>() where T : Component, new() {
             var component = new T { gameObject = this };
             components.Add(component);
@@ -242,7 +239,7 @@ namespace UnityEngine {
             if (!isKinematic) linearVelocity += force;
         }
 
-        // Without a solver there is no spin, so the point of the push does not matter.
+        // Without a solver there is no spin.
         public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode) { AddForce(force, mode); }
     }
 
@@ -294,7 +291,7 @@ namespace UnityEngine {
             return count;
         }
 
-        // Hits come in the order the objects were made, as the engine promises no order either.
+        // Hits come in the order the objects were made; the engine promises no order either.
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance,
                                               int layerMask, QueryTriggerInteraction query) {
             var hits = new List<RaycastHit>();
@@ -305,7 +302,7 @@ namespace UnityEngine {
             return hits.ToArray();
         }
 
-        // The slab test: the ray enters the box where it has crossed the near plane on all three axes.
+        // The slab test: the ray enters the box once it has crossed the near plane on all three axes.
         private static bool Hit(BoxCollider box, Vector3 o, Vector3 d, float maxDistance, out RaycastHit hit) {
             hit = default;
             var b = box.bounds;

@@ -22,24 +22,18 @@ public sealed class JobTests {
         return (owner, second);
     }
 
-    private static void Store(ZDO data, int count, params Vector3[] pose) {
-        for (int i = 0; i < pose.Length; i++) data.Set(("MasteryHuntTestP" + i).GetStableHashCode(), pose[i]);
-        data.Set("MasteryHuntTestPoseCount", count);
+    private ZDO Store(int count, params Vector3[] pose) {
+        for (int i = 0; i < pose.Length; i++) record.Set(("MasteryHuntTestP" + i).GetStableHashCode(), pose[i]);
+        record.Set("MasteryHuntTestPoseCount", count);
+        return record;
     }
 
     [Fact]
-    public void StartFreezesTheRagdollUnderItsVisualAndRestoresAStoredPose() {
+    public void StartFreezesTheRagdollUnderItsVisual() {
         var owner = Host.Spawn(record, Host.OwnerPeer);
         Assert.Equal(0, owner.Root.transform.childCount);
         Assert.All(owner.Parts, p => Assert.True(p.isKinematic && p.transform.IsChildOf(owner.Visual.transform) &&
                                                  p.GetComponent<HuntingCorpsePushContact>() != null));
-        var late = Host.Spawn(Stored(new Vector3(0f, 1f, 0f)), Host.SecondPeer);
-        Assert.Equal(1f, late.Parts[0].position.y);
-    }
-
-    private ZDO Stored(params Vector3[] pose) {
-        Store(record, 3, pose);
-        return record;
     }
 
     [Fact]
@@ -63,6 +57,8 @@ public sealed class JobTests {
     public void TheOwnerWritesThePoseAndTheSecondPeerFollows() {
         var (owner, second) = Both();
         owner.Parts[2].position += new Vector3(0f, 0f, 3f);
+        Host.Frames(1);
+        Assert.Equal(0f, record.GetPosition().z);
         Host.Frames(60);
         Assert.Equal(new Vector3(0f, 0.28f, 1f).ToString(), record.GetPosition().ToString());
         Assert.Equal(record.GetPosition(), owner.Root.transform.position);
@@ -72,6 +68,7 @@ public sealed class JobTests {
     [Fact]
     public void ABumpOnTheSecondPeerPushesTheOwnersPartAway() {
         var (owner, second) = Both();
+        Host.Bump(player, second.Parts[0], 0.2f);
         Host.Bump(player, second.Parts[0], 2f);
         Assert.Equal(new Vector3(0.24f, 0f, 0f).ToString(), owner.Parts[0].linearVelocity.ToString());
     }
@@ -97,11 +94,10 @@ public sealed class JobTests {
 
     [Fact]
     public void AStoredPoseIsUsedOnlyWhenItsCountMatchesAndOnlyForSaneEntries() {
-        var copy = Host.Spawn(Stored(new Vector3(-1f, 1f, 0f), new Vector3(30f, 0f, 0f),
-                                     new Vector3(float.NaN, 0f, 0f)), Host.SecondPeer);
+        var copy = Host.Spawn(Store(3, new Vector3(-1f, 1f, 0f), new Vector3(30f, 1f, 0f),
+                                    new Vector3(float.NaN, 1f, 0f)), Host.SecondPeer);
         Assert.Equal("1, 0, 0", string.Join(", ", Array.ConvertAll(copy.Parts, p => p.position.y)));
-        Assert.Equal(1f, copy.Parts[2].position.x);
-        Store(record, 2);
+        Store(2);
         Assert.Equal(0f, Host.Spawn(record, Host.SecondPeer).Parts[0].position.y);
     }
 
@@ -155,15 +151,17 @@ public sealed class JobTests {
     }
 
     [Fact]
-    public void TheSecondPeerBlendsTowardThePoseSnapsBeyondFiveAndIgnoresAnotherCount() {
-        var copy = Host.Spawn(Stored(new Vector3(-1f, 0f, 0f)), Host.SecondPeer);
-        Store(record, 3, new Vector3(-1f, 1f, 0f));
+    public void TheSecondPeerBlendsSnapsBeyondFiveAndIgnoresFarEntriesAndAnotherCount() {
+        var copy = Host.Spawn(Store(3, new Vector3(-1f, 0f, 0f)), Host.SecondPeer);
+        Store(3, new Vector3(-1f, 1f, 0f));
         Host.Frames(1);
         Assert.Equal(1f - MathF.Exp(-12f * 0.02f), copy.Parts[0].position.y, 4);
-        Store(record, 3, new Vector3(-1f, 9f, 0f));
+        Store(3, new Vector3(-1f, 9f, 0f));
         Host.Frames(1);
         Assert.Equal(9f, copy.Parts[0].position.y);
-        Store(record, 2, new Vector3(-1f, 20f, 0f));
+        Store(2, new Vector3(-1f, 20f, 0f));
+        Host.Frames(1);
+        Store(3, new Vector3(-1f, 31f, 0f));
         Host.Frames(1);
         Assert.Equal(9f, copy.Parts[0].position.y);
     }
@@ -182,7 +180,7 @@ public sealed class JobTests {
     }
 
     [Fact]
-    public void TheOwnerRefusesForgedFarThrottledAndLatePushes() {
+    public void TheOwnerRefusesForgedDeadFarThrottledAndLatePushes() {
         var (owner, second) = Both();
         var view = second.Root.GetComponent<ZNetView>();
         var body = owner.Parts[0];
@@ -200,6 +198,9 @@ public sealed class JobTests {
         Assert.False(Pushes(contact));
         player.Set(ZDOVars.s_health, 50f);
         Assert.False(Pushes(contact + new Vector3(-1.6f, 0f, 0f)));
+        player.SetPosition(new Vector3(-6f, 0f, 0f));
+        Assert.False(Pushes(contact));
+        player.SetPosition(new Vector3(-2f, 0f, 0f));
         Assert.True(Pushes(contact));
         Host.Frames(5);
         Assert.False(Pushes(contact));
