@@ -245,13 +245,13 @@ public sealed class HuntingCorpsePhysics : MonoBehaviour {
             nextRangeCheck = Time.unscaledTime + 0.5f;
             nearPlayer = PlayerNearby();
         }
-        bool playerPresent = !nearPlayer;
-        if (owner && !playerPresent && Time.unscaledTime >= nextGroundCheck) {
+        bool playerAway = !nearPlayer;
+        if (owner && !playerAway && Time.unscaledTime >= nextGroundCheck) {
             nextGroundCheck = Time.unscaledTime + 0.5f;
             terrainReady = Support(transform.position, out _) || WaterSupport();
             if (terrainReady && !placed) PlaceAboveTerrain();
         }
-        bool shouldFreeze = !owner || playerPresent || !terrainReady || !placed;
+        bool shouldFreeze = !owner || playerAway || !terrainReady || !placed;
         if (shouldFreeze != frozen) {
             frozen = shouldFreeze;
             foreach (var body in bodies) {
