@@ -436,10 +436,10 @@ public sealed class HuntingCorpsePush : MonoBehaviour {
         }
         if (playerData == null || ZNetScene.instance == null) return;
         var prefab = ZNetScene.instance.GetPrefab(playerData.GetPrefab());
-        var meta = prefab == null ? null : prefab.GetComponent<Player>();
+        var prefabPlayer = prefab == null ? null : prefab.GetComponent<Player>();
         // The sender's character must be alive and within 4 units of the contact point (16 is 4
         // squared). The point must also lie within 1.5 units of one of this part's own colliders.
-        if (meta == null || playerData.GetFloat(ZDOVars.s_health, meta.m_health) <= 0f ||
+        if (prefabPlayer == null || playerData.GetFloat(ZDOVars.s_health, prefabPlayer.m_health) <= 0f ||
             (playerData.GetPosition() - point).sqrMagnitude > 16f) return;
         bool nearBody = false;
         foreach (var collider in body.GetComponentsInChildren<Collider>()) {
